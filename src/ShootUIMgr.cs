@@ -303,7 +303,7 @@ public class ShootUIMgr : MonoBehaviour
         // type throws before any row is added.
         int state = (int)data["state"];
         string message = (string)data["message"];
-        if (data.Contains("data"))
+        if (data.ContainsKey("data"))
         {
             // The four collections grow in step, so index i in score, name and id refer to the
             // same player; an empty "data" array adds nothing.
@@ -356,7 +356,7 @@ public class ShootUIMgr : MonoBehaviour
         int state = (int)data["state"];
         string message = (string)data["message"];
         // DayScore and TopScore keep their old values when the response has no "data" key.
-        if (data.Contains("data"))
+        if (data.ContainsKey("data"))
         {
             DayScore = (int)data["data"]["dayScore"];
             TopScore = (int)data["data"]["topScore"];
