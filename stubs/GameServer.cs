@@ -84,14 +84,15 @@ public class GameServer
         {
             // No friend lists here: every player counts as a friend.
             bool today = action == "get/day/rank";
-            var rows = players.Where(player => Best(code, player, today) != null).Select(player => new
+            var rows = players.Select(player => new
             {
                 userId = Id(player),
                 userName = "player" + Id(player),
-                score = Best(code, player, today).Value,
+                score = Best(code, player, today),
                 headPath = "http://game-api.example/head/" + Id(player) + ".png"
             });
-            return JsonMapper.ToJson(new { state = 0, message = "ok", data = rows.OrderByDescending(row => row.score).ToList() });
+            var data = rows.Where(row => row.score != null).OrderByDescending(row => row.score).ToList();
+            return JsonMapper.ToJson(new { state = 0, message = "ok", data });
         }
         return JsonMapper.ToJson(new { state = 1, message = "not found" });
     }
