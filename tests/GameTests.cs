@@ -40,10 +40,10 @@ public class GameTests
         ShootUIMgr mgr = Host.OpenGame(Message);
         Transform canvas = GameObject.Find("Canvas").transform;
         FieldInfo components = typeof(GameObject).GetField("components", BindingFlags.Instance | BindingFlags.NonPublic);
-        Assert.IsType<ShootPlayGame>(Assert.Single((List<Component>)components.GetValue(canvas.Find("PlayGame").gameObject)));
-        Assert.IsType<ShootStart>(Assert.Single((List<Component>)components.GetValue(canvas.Find("ShootStart").gameObject)));
-        Assert.IsType<ShootLose>(Assert.Single((List<Component>)components.GetValue(canvas.Find("Lose").gameObject)));
-        Assert.IsType<Shootrank>(Assert.Single((List<Component>)components.GetValue(canvas.Find("Ranking").gameObject)));
+        foreach ((string panel, Type script) in new[] { ("PlayGame", typeof(ShootPlayGame)), ("ShootStart", typeof(ShootStart)), ("Lose", typeof(ShootLose)), ("Ranking", typeof(Shootrank)) })
+        {
+            Assert.IsType(script, Assert.Single((List<Component>)components.GetValue(canvas.Find(panel).gameObject)));
+        }
         Assert.Equal(10, mgr.allNum.Count);
         Assert.DoesNotContain(null, mgr.allNum);
         Assert.Equal(new[] { "android", "1.0", "a+b", "1" }, new[] { mgr.platform, mgr.version, mgr.token, mgr.type });
