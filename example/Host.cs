@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
-using System.Net.Sockets;
+using System.Net.Security;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -68,15 +68,14 @@ public static class Host
     }
 
     /// <summary>
-    /// Points the game's requests at a free port of this machine, through the default proxy.
+    /// Points the game's requests at a free port of this machine, through the default proxy, and
+    /// trusts the score server stand-in's own certificate.
     /// </summary>
     public static int PointAtFreePort()
     {
-        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        int port = GameServer.FreePort();
         WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port + "/");
+        ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => errors == SslPolicyErrors.None || certificate.GetCertHashString() == GameServer.Certificate.GetCertHashString();
         return port;
     }
 

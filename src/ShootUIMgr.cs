@@ -135,20 +135,21 @@ public class ShootUIMgr : MonoBehaviour
     {
         // Score and game code go in the path and the body stays empty; the writer is opened and
         // closed only so a zero-length body is sent.
-        string resource = "http://game-api.example/v2/kira/game/" + code + "/save/" + score + "";
+        string resource = "https://game-api.example/v2/kira/game/" + code + "/save/" + score + "";
         HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(resource);
         httpWebRequest.Method = "POST";
         httpWebRequest.Headers["X-APP-PLATFORM"] = platform;
         httpWebRequest.Headers["X-APP-VERSION"] = version;
         httpWebRequest.Headers["X-ACCESS-TOKEN"] = token;
         httpWebRequest.Headers["X-APP-TYPE"] = type;
+        httpWebRequest.CookieContainer = cookie;
         Stream stream = httpWebRequest.GetRequestStream();
         StreamWriter sw = new StreamWriter(stream, System.Text.Encoding.GetEncoding("utf-8"));
         sw.Flush();
         sw.Close();
         HttpWebResponse httpResponse = (HttpWebResponse)httpWebRequest.GetResponse();
         // Any exception here, such as a network failure or a non-success status, is not caught and
-        // reaches the caller, unlike the GET helpers.
+        // reaches the caller; the GET helpers wrap theirs in a WebException.
         httpResponse.Cookies = cookie.GetCookies(httpResponse.ResponseUri);
         //获取上面链接返回的数据流，可使用StreamReader读取
         Stream resStream = httpResponse.GetResponseStream();
@@ -161,7 +162,7 @@ public class ShootUIMgr : MonoBehaviour
     //获取服务器数据   四个版本
     private string httpGetDayRank(string code)
     {
-        string resource ="http://game-api.example/v2/kira/game/" + code + "/get/day/rank";
+        string resource ="https://game-api.example/v2/kira/game/" + code + "/get/day/rank";
         try
         {
             //设置请求链接
@@ -185,11 +186,10 @@ public class ShootUIMgr : MonoBehaviour
             //返回结果
             return end;
         }
-        catch
+        catch (Exception e)
         {
-            // On failure a plain text is returned instead of JSON, so URLResponseMessage throws
-            // when it parses it.
-            return "请求超时!";
+            // On failure the text goes to the caller with the real error inside.
+            throw new WebException("请求超时!", e);
         }
 
     }
@@ -198,7 +198,7 @@ public class ShootUIMgr : MonoBehaviour
     {
         // Method is left unset here, so the request uses the default GET verb like the other
         // three.
-        string resource = "http://game-api.example/v2/kira/game/" + code + "/get/all/rank";
+        string resource = "https://game-api.example/v2/kira/game/" + code + "/get/all/rank";
         try
         {
             //设置请求链接
@@ -220,15 +220,15 @@ public class ShootUIMgr : MonoBehaviour
             //返回结果
             return end;
         }
-        catch
+        catch (Exception e)
         {
-            return "请求超时!";
+            throw new WebException("请求超时!", e);
         }
 
     }
     private string httpGetFriendRank(string code)
     {
-        string resource = "http://game-api.example/v2/kira/game/" + code + "/get/friend/rank";
+        string resource = "https://game-api.example/v2/kira/game/" + code + "/get/friend/rank";
         try
         {
             //设置请求链接
@@ -252,17 +252,15 @@ public class ShootUIMgr : MonoBehaviour
             //返回结果
             return end;
         }
-        catch
+        catch (Exception e)
         {
-            // Same non-JSON failure text as the other helpers; the parse in URLMyResponseMessage
-            // throws on it.
-            return "请求出错!";
+            throw new WebException("请求出错!", e);
         }
 
     }
     private string httpGetMyRank(string code)
     {
-        string resource = "http://game-api.example/v2/kira/game/" + code + "/get/my";
+        string resource = "https://game-api.example/v2/kira/game/" + code + "/get/my";
         try
         {
             //设置请求链接
@@ -286,9 +284,9 @@ public class ShootUIMgr : MonoBehaviour
             //返回结果
             return end;
         }
-        catch
+        catch (Exception e)
         {
-            return "请求出错!";
+            throw new WebException("请求出错!", e);
         }
 
     }
@@ -400,7 +398,7 @@ public class ShootUIMgr : MonoBehaviour
         // missing resource adds null at that index.
         for (int i = 0; i < 10; i++)
         {
-            sprite = Resources.Load("shoot/" + i.ToString(), sprite.GetType()) as Sprite;
+            sprite = Resources.Load("shoot/" + i.ToString(), typeof(Sprite)) as Sprite;
             allNum.Add(sprite);
         }
     }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Reflection;
-using LitJson;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -142,7 +141,7 @@ public class GameTests
     {
         ShootUIMgr mgr = Host.OpenGame(Message);
         Host.PointAtFreePort();
-        Assert.Throws<JsonException>(() => mgr.GetDayRank());
+        Assert.Throws<WebException>(() => mgr.GetDayRank());
         Assert.Throws<WebException>(() => mgr.HttpPost("MilkCow", 1));
     }
 }
