@@ -1,8 +1,8 @@
 // Stands in for the game's score server (https://game-api.example/v2/kira/game/), which can't be had
 // here. Callers point the game at it with WebRequest.DefaultWebProxy = new WebProxy(
 // "http://127.0.0.1:PORT/") and trust its Certificate. It answers only in the tunnel that an https
-// request opens at that proxy, over TLS, and refuses plain requests. It keeps the scores that players save, per game code, each player known
-// by X-ACCESS-TOKEN, and answers every request from them.
+// request opens at that proxy, over TLS, and refuses plain requests. It keeps the scores that players
+// save, per game code, each player known by X-ACCESS-TOKEN, and answers every request from them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
