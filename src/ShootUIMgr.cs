@@ -365,8 +365,8 @@ public class ShootUIMgr : MonoBehaviour
     /// </summary>
     private void ErrorMessage(string Message)
     {
-        PlayerRank heada = new PlayerRank();
-        heada.ShowTips(Message);
+        PlayerRank playerRank = new PlayerRank();
+        playerRank.ShowTips(Message);
     }
     /// <summary>
     /// 重置所有list
