@@ -135,7 +135,7 @@ public class ShootUIMgr : MonoBehaviour
     {
         // Score and game code go in the path and the body stays empty; the writer is opened and
         // closed only so a zero-length body is sent.
-        string resource = "https://game-api.example/v2/kira/game/" + code + "/save/" + score + "";
+        string resource = "https://game-api.example/v2/kira/game/" + code + "/save/" + score;
         HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(resource);
         httpWebRequest.Method = "POST";
         httpWebRequest.Headers["X-APP-PLATFORM"] = platform;
